@@ -96,7 +96,8 @@ namespace ShowServerInfo
 
         private void AddressChangedCallback(object sender, EventArgs e)
         {
-            this.Invalidate();
+            // NetworkChange raises this on a background thread, so the form is invalidated on its own thread.
+            this.BeginInvoke(new MethodInvoker(this.Invalidate));
         }
         #endregion
 

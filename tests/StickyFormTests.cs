@@ -67,11 +67,13 @@ namespace ShowServerInfo.Tests
             }
         }
 
+        // NetworkChange raises the address event on a background thread.
         [Theory]
-        [InlineData("AddressChangedCallback")]
-        [InlineData("PreferenceChangedHandler")]
-        public void RepaintsAfterAChange(string handler)
+        [InlineData("AddressChangedCallback", true)]
+        [InlineData("PreferenceChangedHandler", false)]
+        public void RepaintsAfterAChange(string handler, bool fromBackgroundThread)
         {
+            Control.CheckForIllegalCrossThreadCalls = true;
             using (frmStickyForm form = new frmStickyForm())
             {
                 Bitmap bitmap = Painted(form);
@@ -81,7 +83,11 @@ namespace ShowServerInfo.Tests
                 PumpMessages();
                 Assert.Equal(-1, RightmostTextPixel(bitmap));
 
-                typeof(frmStickyForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+                Action raise = () => typeof(frmStickyForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+                if (fromBackgroundThread)
+                    raise.EndInvoke(raise.BeginInvoke(null, null));
+                else
+                    raise();
                 PumpMessages();
                 Assert.NotEqual(-1, RightmostTextPixel(bitmap));
             }
