@@ -137,7 +137,7 @@ namespace ShowServerInfo
                                     // The brand mark is drawn first, rotated along the right edge.
                                     // It does not move the running line position, so the text
                                     // lines start at y = 0.
-                                    DrawStringOutlline(gfx, "Lorretra", Line4Font);
+                                    DrawStringOutline(gfx, "Lorretra", Line4Font);
                                     Line = DrawOutlineText(Environment.MachineName, Line, gfx, Line4Font);
                                     Line = DrawOutlineText(Environment.UserDomainName + "\\" + Environment.UserName, Line, gfx, Line2Font);
                                     IPHostEntry ipEntry = Dns.GetHostEntry(Dns.GetHostName());
@@ -174,7 +174,7 @@ namespace ShowServerInfo
         /// so that its rightmost point sits 60 pixels inside the form width. Returns the next
         /// line's Y, which is Y plus the path's lowest point.
         /// </summary>
-        private int DrawOutlineText(string Text, int Y, Graphics gfx, Font Line4Font)
+        private int DrawOutlineText(string Text, int Y, Graphics gfx, Font TextFont)
         {
             using (GraphicsPath Text_Graphicspath = new GraphicsPath())
             {
@@ -186,11 +186,11 @@ namespace ShowServerInfo
                     {
                         using (StringFormat stringFormat = new StringFormat())
                         {
-                            SizeF size = gfx.MeasureString(Text, Line4Font);
+                            SizeF size = gfx.MeasureString(Text, TextFont);
                             // The path is laid out from the client rectangle's origin, so its
                             // point coordinates give the text's own extent. That extent sets both
                             // the right alignment and the line height.
-                            Text_Graphicspath.AddString(Text, Line4Font.FontFamily, (int)Line4Font.Style, Line4Font.Size, this.ClientRectangle, stringFormat);
+                            Text_Graphicspath.AddString(Text, TextFont.FontFamily, (int)TextFont.Style, TextFont.Size, this.ClientRectangle, stringFormat);
                             int xInset = (int)(Text_Graphicspath.PathPoints.Max(X => X.X));
                             gfx.TranslateTransform(this.Width - (int)Text_Graphicspath.PathPoints.Max(X => X.X) - 60, Y);
                             gfx.DrawPath(Text_BlackPen, Text_Graphicspath);
@@ -213,13 +213,13 @@ namespace ShowServerInfo
         /// degrees so they read downward along the right edge. The second word is offset 86 pixels
         /// down.
         /// </summary>
-        private void DrawStringOutlline(Graphics gfx, string Text, Font Line4Font)
+        private void DrawStringOutline(Graphics gfx, string Text, Font Line4Font)
         {
             using (GraphicsPath Text_Graphicspath = new GraphicsPath())
             {
-                using (Pen Text_BlackPen = new Pen(System.Drawing.Color.White, 2))
+                using (Pen Text_WhitePen = new Pen(System.Drawing.Color.White, 2))
                 {
-                    Text_BlackPen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
+                    Text_WhitePen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
 
                     using (Brush FontFill = new SolidBrush(Color.Green))
                     {
@@ -232,7 +232,7 @@ namespace ShowServerInfo
                             gfx.TranslateTransform(this.Width + 5, 0);
                             gfx.ScaleTransform(1.3F, 1.3F);
                             gfx.RotateTransform(90);
-                            gfx.DrawPath(Text_BlackPen, Text_Graphicspath);
+                            gfx.DrawPath(Text_WhitePen, Text_Graphicspath);
                             gfx.FillPath(FontFill, Text_Graphicspath);
                             // Resetting the transform is needed so the next drawing is not placed
                             // with this rotation and offset.
@@ -246,9 +246,9 @@ namespace ShowServerInfo
             {
                 using (GraphicsPath Text_Graphicspath = new GraphicsPath())
                 {
-                    using (Pen Text_BlackPen = new Pen(System.Drawing.Color.White, 2))
+                    using (Pen Text_WhitePen = new Pen(System.Drawing.Color.White, 2))
                     {
-                        Text_BlackPen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
+                        Text_WhitePen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
                         using (Brush FontFill = new SolidBrush(Color.Black))
                         {
                             using (StringFormat stringFormat = new StringFormat())
@@ -257,7 +257,7 @@ namespace ShowServerInfo
                                 gfx.TranslateTransform(this.Width - 20, 86);
                                 gfx.ScaleTransform(1.3F, 1.3F);
                                 gfx.RotateTransform(90);
-                                gfx.DrawPath(Text_BlackPen, Text_Graphicspath);
+                                gfx.DrawPath(Text_WhitePen, Text_Graphicspath);
                                 gfx.FillPath(FontFill, Text_Graphicspath);
                                 gfx.ResetTransform();
                             }
