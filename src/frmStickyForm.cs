@@ -154,7 +154,7 @@ namespace ShowServerInfo
                                             // one line for each address.
                                             if (adapter.OperationalStatus == OperationalStatus.Up && ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                                             {
-                                                Line = DrawOutlineText(ip.Address.ToString() + ": " + adapter.Name.ToString(), Line, gfx, Line2Font);
+                                                Line = DrawOutlineText(ip.Address.ToString() + ": " + adapter.Name, Line, gfx, Line2Font);
                                             }
                                         }
                                     }
@@ -186,12 +186,10 @@ namespace ShowServerInfo
                     {
                         using (StringFormat stringFormat = new StringFormat())
                         {
-                            SizeF size = gfx.MeasureString(Text, TextFont);
                             // The path is laid out from the client rectangle's origin, so its
                             // point coordinates give the text's own extent. That extent sets both
                             // the right alignment and the line height.
                             Text_Graphicspath.AddString(Text, TextFont.FontFamily, (int)TextFont.Style, TextFont.Size, this.ClientRectangle, stringFormat);
-                            int xInset = (int)(Text_Graphicspath.PathPoints.Max(X => X.X));
                             gfx.TranslateTransform(this.Width - (int)Text_Graphicspath.PathPoints.Max(X => X.X) - 60, Y);
                             gfx.DrawPath(Text_BlackPen, Text_Graphicspath);
                             gfx.FillPath(FontFill, Text_Graphicspath);
